@@ -1,0 +1,6 @@
+public class gamemanager
+{
+    public static int zombies;
+
+    public static int SCORE;
+}
