@@ -180,7 +180,7 @@ public class EnemyAI : MonoBehaviour
 		yield return new WaitForSeconds(delayShootTime);
 	}
 
-	public virtual IEnumerator InstantiateBullet()
+	public virtual IEnumerator Fire()
 	{
 		if (!(Time.time <= (float)nextFire))
 		{

@@ -160,7 +160,7 @@ public class EnemyController : MonoBehaviour
         yield return new WaitForSeconds(delayShootTime);
     }
 
-    public virtual IEnumerator InstantiateBullet()
+    public virtual IEnumerator Fire()
     {
         if (Time.time > nextFire)
         {
