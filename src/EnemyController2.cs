@@ -103,6 +103,8 @@ public class EnemyController2 : MonoBehaviour
 								MoveTowards(waypointPosition);
 								yield return null;
 							}
+						else
+							yield break;
 					}
 		}
 		
