@@ -135,13 +135,12 @@ public class ZombieAI : MonoBehaviour
         if (randomZ == 8)
             PlayAudioClip((AudioClip)zombieattackSounds[UnityEngine.Random.Range(0, zombieattackSounds.Length)], Vector3.zero, 0.8f);
         if (dead == true)
-            StartCoroutine_Auto(killme());
+            yield break;
         float angle = 180f;
         float attackTimeout = 0;
         Vector3 compVelocity = default(Vector3);
-        // && binds tighter than ||, so this loops while the zombie faces more than 5 degrees away,
-        // or while turn time remains and it is alive.
-        while (angle > 5 || !(attackTimeout >= attackTurnTime) && !dead)
+        // Loops while the zombie is alive and faces more than 5 degrees away or turn time remains.
+        while ((angle > 5 || !(attackTimeout >= attackTurnTime)) && !dead)
         {
             attackTimeout += Time.deltaTime;
             angle = Mathf.Abs(RotateTowardsPosition(target.position, rotateSpeed));
