@@ -92,7 +92,6 @@ public class ZombieAI : MonoBehaviour
     {
         if (!(bool)target)
             target = GameObject.FindWithTag("Player").transform;
-        this.audio.clip = idleSound;
         while (true)
         {
             yield return StartCoroutine_Auto(Idle());
