@@ -33,11 +33,11 @@ namespace UnityEngine
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 
-        public static void NewScene(int seed = 0)
+        public static void NewScene()
         {
             frameCount = 0;
             time = 0;
-            random = new System.Random(seed);
+            random = new System.Random(0);
             objects.Clear();
             pending.Clear();
             coroutines.Clear();
@@ -54,12 +54,12 @@ namespace UnityEngine
             pending.Clear();
             foreach (MonoBehaviour script in starting.Where(s => s))
             {
-                Call(script, "Awake", null, false);
-                Call(script, "Main", null, false);
+                Call(script, "Awake", null);
+                Call(script, "Main", null);
             }
             foreach (MonoBehaviour script in starting.Where(s => s))
             {
-                if (Call(script, "Start", null, false) is IEnumerator routine)
+                if (Call(script, "Start", null) is IEnumerator routine)
                     script.StartCoroutine(routine);
             }
             foreach (Coroutine coroutine in coroutines.ToList())
@@ -78,24 +78,22 @@ namespace UnityEngine
             }
         }
 
-        public static void Run(float seconds)
-        {
-            for (int i = 0; i < Math.Round(seconds / FrameTime); i++)
-                Frame();
-        }
-
         internal static void Log(string line) => Console.WriteLine(line);
 
         internal static IEnumerable<T> All<T>() =>
             objects.Where(o => o && o.active).SelectMany(o => o.components).OfType<T>().ToList();
 
-        internal static object Call(MonoBehaviour target, string method, object value, bool withValue)
+        static MethodInfo Method(MonoBehaviour target, string method) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+        // Passes the value when the method takes one.
+        static object Invoke(MonoBehaviour target, MethodInfo info, object value) =>
+            info.Invoke(target, BindingFlags.DoNotWrapExceptions, null, info.GetParameters().Length == 1 ? new[] { value } : null, null);
+
+        internal static object Call(MonoBehaviour target, string method, object value)
         {
-            MethodInfo info = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (info == null)
-                return null;
-            object[] args = info.GetParameters().Length == 1 ? new[] { value } : null;
-            return info.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
+            MethodInfo info = Method(target, method);
+            return info == null ? null : Invoke(target, info, value);
         }
 
         // Calls the method on every script of the objects; a coroutine method is started.
@@ -104,10 +102,11 @@ namespace UnityEngine
             bool received = false;
             foreach (MonoBehaviour script in targets.Where(o => o).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList())
             {
-                if (!script || script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
+                MethodInfo info = script ? Method(script, method) : null;
+                if (info == null)
                     continue;
                 received = true;
-                if (Call(script, method, value, true) is IEnumerator routine)
+                if (Invoke(script, info, value) is IEnumerator routine)
                     script.StartCoroutine(routine);
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
@@ -366,7 +365,7 @@ namespace UnityEngine
         }
 
         public Coroutine StartCoroutine(string methodName, object value = null) =>
-            StartCoroutine((IEnumerator)Engine.Call(this, methodName, value, true));
+            StartCoroutine((IEnumerator)Engine.Call(this, methodName, value));
 
         public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
     }
