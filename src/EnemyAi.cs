@@ -68,6 +68,8 @@ public class EnemyAi : MonoBehaviour
 				
 				yield return null;
 			}
+			else
+				yield break;
 		}
 	}
 	
