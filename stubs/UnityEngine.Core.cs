@@ -196,14 +196,9 @@ namespace UnityEngine
             return clone;
         }
 
-        // Without a delay the object is removed at once, and its coroutines stop.
-        public static void Destroy(Object obj, float t = 0f)
-        {
-            if (t > 0)
-                Engine.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
-            else
-                Engine.Remove(obj);
-        }
+        // The object is removed, and its coroutines stop, at the end of the frame t seconds on.
+        public static void Destroy(Object obj, float t = 0f) =>
+            Engine.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 
         public static Object[] FindObjectsOfType(Type type) =>
             Engine.All<Component>().Where(type.IsInstanceOfType).ToArray();

@@ -60,6 +60,7 @@ public class ShooterTests
         wall.AddComponent<SphereCollider>();
         Assert.False((bool)scene.Call("CanSeeTarget"));
         UnityEngine.Object.Destroy(wall);
+        scene.Run(0.02f);
         scene.player.transform.position = new Vector3(0, 0, (float)scene["chaseRange"] + 1);
         Assert.False((bool)scene.Call("CanSeeTarget"));
     }
