@@ -82,7 +82,7 @@ public class EnemyAI2 : MonoBehaviour {
 	 public IEnumerator AttackPlayer () {
 	 Vector3 lastVisiblePlayerPosition = target.position;
          while (true) {
-            if (target == null) {
+            if (target == null || dead) {
             	yield break;
             }
             float distance = Vector3.Distance(transform.position, target.position);
@@ -137,7 +137,7 @@ public static void Play (AudioClip sound, float volume) {
 	 public IEnumerator SearchPlayer (Vector3 position) {
 	       float timeOut = 3.0f;
 	
-	       while(timeOut > 0)
+	       while(timeOut > 0 && !dead)
 	       {
 	           MoveTowards(position);
 

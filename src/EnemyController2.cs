@@ -131,7 +131,7 @@ public class EnemyController2 : MonoBehaviour
 			
 			while(true) {
 		
-			if (!target)
+			if (!target || dead)
 				yield break;
 		
 			float distance = Vector3.Distance(transform.position, target.position);
@@ -211,7 +211,7 @@ public class EnemyController2 : MonoBehaviour
 		{
 				float timeOut = 3.0f;
 				
-				while (timeOut > 0) {
+				while (timeOut > 0 && !dead) {
 				
 						MoveTowards(position);
 						

@@ -151,6 +151,22 @@ public class ShooterTests
         Assert.True(scene.enemy == null);
     }
 
+    [Theory]
+    [InlineData("EnemyAI2", 14f), InlineData("EnemyController2", 14f), InlineData("EnemyAI2", 30f), InlineData("EnemyController2", 30f)]
+    public void Death_during_a_chase_or_search_stops_the_enemy_for_its_death_clip(string className, float playerZ)
+    {
+        Scene scene = new Scene(className, playerZ: 14);
+        scene.Run(1.52f);
+        scene.player.transform.position = new Vector3(0, 0, playerZ);
+        scene.Run(0.5f);
+        scene.Hit(9, false);
+        Vector3 at = scene.Enemy.position;
+        Assert.True(Vector3.Distance(at, scene.player.transform.position) > (float)scene["shootRange"]);
+        scene.Run(1.5f);
+        Assert.Equal(at.ToString(), scene.Enemy.position.ToString());
+        Assert.Contains((string)scene["animationNameDEAD"], scene.enemy.animation.playing.Split('+'));
+    }
+
     [Fact]
     public void EnemyAI2_plays_its_start_clip_for_a_second_before_patrolling()
     {
