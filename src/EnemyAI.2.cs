@@ -42,7 +42,7 @@ public class EnemyAI : MonoBehaviour
 
 	public object tempAttackTime;
 
-	private int nextFire;
+	private float nextFire;
 
 	public GameObject gunLIGHT;
 
@@ -187,8 +187,7 @@ public class EnemyAI : MonoBehaviour
 			base.animation.Play(animationNameRELOAD);
 			base.animation[animationNameRELOAD].speed = 2f;
 			base.animation.wrapMode = WrapMode.Once;
-			// The cast drops the fraction, so a shot at 3.7 s sets the next allowed time to 5.
-			nextFire = (int)(Time.time + 2f);
+			nextFire = Time.time + 2f;
 			StartCoroutine(lightFLASH());
 			GameObject clone = (GameObject)Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
 			yield return null;

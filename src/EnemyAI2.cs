@@ -20,7 +20,7 @@ public class EnemyAI2 : MonoBehaviour {
 	public float NextWaypointDistance = 2.0f;
 	private Transform target;
 	public object tempAttackTime;
-	private int nextFire;
+	private float nextFire;
 	public GameObject gunLIGHT;
 	public string animationNameRELOAD= "reload";
 	public string animationNameWALK = "walk";
@@ -113,7 +113,7 @@ public IEnumerator InstantiateBullet (){
 		animation.Play(animationNameRELOAD);
 		animation[animationNameRELOAD].speed = 2;
 		animation.wrapMode = WrapMode.Once;
-		nextFire = (int)(Time.time + delayShootTime);
+		nextFire = Time.time + delayShootTime;
 		StartCoroutine(lightFLASH());
 		Transform transx = null;
 		transx = shoothand[Random.Range(0, shoothand.Length)]; //Select random Blaster position to fire.

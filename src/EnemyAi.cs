@@ -21,7 +21,7 @@ public class EnemyAi : MonoBehaviour
 	public float NextWaypointDistance = 2.0f;
 	private Transform target;
 	public object tempAttackTime;
-	private int nextFire = 0;
+	private float nextFire = 0;
 	public GameObject gunLIGHT;
 	public AudioClip gunSOUND;
 	public string animationNameRELOAD;
@@ -137,9 +137,7 @@ public class EnemyAi : MonoBehaviour
 		animation.Play(animationNameRELOAD);
 		animation[animationNameRELOAD].speed = 2;
 		animation.wrapMode = WrapMode.Once;
-		// Truncating to int puts the next shot at the whole second after Time.time + 2. Firing at
-		// 10.7 gives 12, so the next shot can come 1.3 s later.
-		nextFire = (int)(Time.time+2); //to slow down the shooting
+		nextFire = Time.time+2; //to slow down the shooting
 		StartCoroutine(lightFLASH());
 		GameObject clone = (GameObject)Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
 		yield return null;

@@ -28,7 +28,7 @@ public class EnemyController : MonoBehaviour
     public float NextWaypointDistance = 2f;
     private Transform target;
     public object tempAttackTime;
-    private int nextFire;
+    private float nextFire;
     public GameObject gunLIGHT;
     public AnimationClip animRELOAD;
     public AnimationClip animWALK;
@@ -167,9 +167,7 @@ public class EnemyController : MonoBehaviour
             animation.Play(animationNameRELOAD);
             animation[animationNameRELOAD].speed = 2f;
             animation.wrapMode = WrapMode.Once;
-            // The time is truncated to an int, so the gap varies: a shot at 3.7 s sets 5, which
-            // lets the next shot through 1.3 s later.
-            nextFire = (int) (Time.time + 2f);
+            nextFire = Time.time + 2f;
             StartCoroutine_Auto(lightFLASH());
             GameObject clone = (GameObject) Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
             yield return null;

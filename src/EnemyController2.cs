@@ -34,7 +34,7 @@ public class EnemyController2 : MonoBehaviour
 
 
 		public object tempAttackTime;
-		private int nextFire = 0;
+		private float nextFire = 0;
 
 		// animations
 		public GameObject gunLIGHT;
@@ -174,10 +174,7 @@ public class EnemyController2 : MonoBehaviour
 								animation[animationNameRELOAD].speed=2;
 								animation.wrapMode = WrapMode.Once;
 
-								// nextFire is an int, so the next allowed time is truncated. With
-								// Time.time 10.7 and a delay of 0.5, the next shot is allowed once
-								// Time.time passes 11.
-								nextFire = (int)(Time.time + delayShootTime);	
+								nextFire = Time.time + delayShootTime;	
 								StartCoroutine( lightFLASH() );
 						
 								Transform theShootHand;

@@ -87,7 +87,7 @@ public class ShooterTests
         Assert.True(Vector3.Distance(scene.Enemy.position, scene.player.transform.position) <= (float)scene["shootRange"]);
         float gap = Delayed(className) ? (float)scene["delayShootTime"] : 2;
         for (int i = 1; i < shots.Count; i++)
-            Assert.True(shots[i] > (int)(shots[i - 1] + gap), shots[i - 1] + " then " + shots[i]);
+            Assert.True(shots[i] > shots[i - 1] + gap, shots[i - 1] + " then " + shots[i]);
         Assert.True(flashed);
         Assert.False(gunLight.active);
         Assert.Equal(className == "EnemyAi" ? shots.Count : 0, scene.Lines("Play sound gunshot at (0.0, 0.0, 0.0)").Count);
