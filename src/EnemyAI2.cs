@@ -232,7 +232,7 @@ public void ApplyDamage(object[] Arr){
 	baddyhealth  = (int)(baddyhealth - System.Convert.ToDouble(Arr[0]));
 	
 	if (0 >= baddyhealth) StartCoroutine(killme());
-	animation.Play(animationNameHIT);
+	if (!dead) animation.Play(animationNameHIT);
 	
 	if (0 >= baddyhealth && !dead) StartCoroutine(killme());
 }

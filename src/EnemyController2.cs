@@ -316,6 +316,7 @@ public virtual void ApplyDamage(object[] Arr)
 		
 		if(baddyhealth<=0)
 		StartCoroutine(killme());
+		if(!dead)
 		animation.Play(animationNameHIT);
 		
 		if(baddyhealth<=0 && dead==false)
