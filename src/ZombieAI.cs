@@ -92,7 +92,7 @@ public class ZombieAI : MonoBehaviour
     {
         if (!(bool)target)
             target = GameObject.FindWithTag("Player").transform;
-        while (true)
+        while (!dead)
         {
             yield return StartCoroutine_Auto(Idle());
             yield return StartCoroutine_Auto(Attack());

@@ -72,7 +72,9 @@ public class ZombieTests
         Assert.Equal((string)scene["animationNameDEAD"], scene.enemy.animation.playing);
         float killed = Time.time;
         scene.Hit(75, false);
-        scene.Run(3);
+        scene.Run(1.9f);
+        Assert.Equal((string)scene["animationNameDEAD"], scene.enemy.animation.playing);
+        scene.Run(1.1f);
         Assert.Equal(0, gamemanager.zombies);
         Assert.Equal(1, gamemanager.SCORE);
         Assert.Single(scene.Lines("Instantiate deadobject(Clone)"));
