@@ -156,6 +156,8 @@ public class ShooterTests
     public void Death_during_a_chase_or_search_stops_the_enemy_for_its_death_clip(string className, float playerZ)
     {
         Scene scene = new Scene(className, playerZ: 14);
+        // A chase step takes two frames; moving the player after 1.52 s (not 1.5) lands before the
+        // step's SearchPlayer, so at 30 the enemy searches instead of ending the attack.
         scene.Run(1.52f);
         scene.player.transform.position = new Vector3(0, 0, playerZ);
         scene.Run(0.5f);
