@@ -90,7 +90,7 @@ public class EnemyController : MonoBehaviour
             RaycastHit raycastHit = default(RaycastHit);
             // Seen only within chaseRange and only when the first collider on the line belongs to
             // the target's own transform.
-            return ((!Physics.Linecast(transform.position, target.position, out raycastHit)) ? ((!Physics.Linecast(transform.position, target.position) && true)) : ((raycastHit.transform == target)));
+            return !Physics.Linecast(transform.position, target.position, out raycastHit) ? !Physics.Linecast(transform.position, target.position) : raycastHit.transform == target;
         }
         return false;
     }
@@ -169,7 +169,7 @@ public class EnemyController : MonoBehaviour
             animation.wrapMode = WrapMode.Once;
             nextFire = Time.time + 2f;
             StartCoroutine_Auto(lightFLASH());
-            GameObject clone = (GameObject) Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
+            Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
             yield return null;
         }
     }
@@ -203,56 +203,56 @@ public class EnemyController : MonoBehaviour
 
     public virtual void RotateTowards(Vector3 position)
     {
-        Vector3 vector3 = position - transform.position;
+        Vector3 direction = position - transform.position;
         // Flattened so the enemy only turns about the vertical axis; very short vectors are
         // skipped because LookRotation needs a direction.
-        vector3.y = 0;
-        if ((vector3.magnitude >= 0.1f))
+        direction.y = 0;
+        if (direction.magnitude >= 0.1f)
         {
-            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(vector3), rotationSpeed * Time.deltaTime);
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(direction), rotationSpeed * Time.deltaTime);
             transform.eulerAngles = new Vector3(0, transform.eulerAngles.y, 0);
         }
     }
 
     public virtual void MoveTowards(Vector3 position)
     {
-        Vector3 vector3 = position - transform.position;
-        vector3.y = 0;
+        Vector3 direction = position - transform.position;
+        direction.y = 0;
         // The enemy stops once it is within 0.5 units of the point, measured on the ground plane.
-        if ((vector3.magnitude >= 0.5f))
+        if (direction.magnitude >= 0.5f)
         {
-            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(vector3), rotationSpeed * Time.deltaTime);
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(direction), rotationSpeed * Time.deltaTime);
             transform.eulerAngles = new Vector3(0, transform.eulerAngles.y, 0);
-            Vector3 vector32 = transform.TransformDirection(Vector3.forward);
-            float single = Vector3.Dot(vector32, vector3.normalized);
+            Vector3 forward = transform.TransformDirection(Vector3.forward);
+            float speedFactor = Vector3.Dot(forward, direction.normalized);
             // Speed scales with how far the enemy faces the goal, e.g. half speed at 60° off. At
             // 90° or more it only turns in place.
-            single = Mathf.Clamp01(single);
-            vector3 = (vector32 * speed) * single;
-            (GetComponent(typeof(CharacterController)) as CharacterController).SimpleMove(vector3);
+            speedFactor = Mathf.Clamp01(speedFactor);
+            direction = (forward * speed) * speedFactor;
+            (GetComponent(typeof(CharacterController)) as CharacterController).SimpleMove(direction);
             animation.Play("run");
         }
     }
 
     public virtual AutoWayPoint PickNextWayPoint(AutoWayPoint currentWaypoint)
     {
-        Vector3 vector3 = transform.TransformDirection(Vector3.forward);
+        Vector3 forward = transform.TransformDirection(Vector3.forward);
         AutoWayPoint result = currentWaypoint;
         // Dot products of unit vectors are at least −1, so any connected waypoint other than the
         // current one beats this start. The one most ahead of the enemy wins, and with no other
         // connection the current waypoint is kept.
-        float single = -10f;
+        float bestDot = -10f;
         IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(currentWaypoint.connected);
         while (enumerator.MoveNext())
         {
             object current = enumerator.Current;
-            AutoWayPoint autoWayPoint = ((AutoWayPoint) RuntimeServices.Coerce(current, typeof(AutoWayPoint)));
-            Vector3 vector32 = Vector3.Normalize(autoWayPoint.transform.position - transform.position);
+            AutoWayPoint autoWayPoint = (AutoWayPoint) RuntimeServices.Coerce(current, typeof(AutoWayPoint));
+            Vector3 direction = Vector3.Normalize(autoWayPoint.transform.position - transform.position);
             UnityRuntimeServices.Update(enumerator, autoWayPoint);
-            float single1 = Vector3.Dot(vector32, vector3);
-            if (((single1 > single) && autoWayPoint != currentWaypoint))
+            float dot = Vector3.Dot(direction, forward);
+            if (dot > bestDot && autoWayPoint != currentWaypoint)
             {
-                single = single1;
+                bestDot = dot;
                 result = autoWayPoint;
                 UnityRuntimeServices.Update(enumerator, autoWayPoint);
             }
@@ -273,9 +273,9 @@ public class EnemyController : MonoBehaviour
     public virtual void ApplyDamage(object[] Arr)
     {
         // Arr[0] is the damage amount and Arr[1] decides whether the player gets a hit effect.
-        if ((RuntimeServices.EqualityOperator(Arr[1], true)))
+        if (RuntimeServices.EqualityOperator(Arr[1], true))
         {
-            if ((!playerObject))
+            if (!playerObject)
             {
                 playerObject = GameObject.FindWithTag("Player");
             }
@@ -284,15 +284,15 @@ public class EnemyController : MonoBehaviour
                 playerObject.BroadcastMessage("HitEffect");
             }
         }
-        if ((baddyhealth > 0))
+        if (baddyhealth > 0)
         {
             baddyhealth = RuntimeServices.UnboxInt32(RuntimeServices.InvokeBinaryOperator("op_Subtraction", baddyhealth, Arr[0]));
-            if ((!(baddyhealth > 0)))
+            if (!(baddyhealth > 0))
             {
                 StartCoroutine_Auto(killme());
             }
             animation.Play(animationNameHIT);
-            if ((((!(baddyhealth > 0)) & !dead)))
+            if (!(baddyhealth > 0) & !dead)
             {
                 StartCoroutine_Auto(killme());
             }
@@ -302,7 +302,7 @@ public class EnemyController : MonoBehaviour
     public virtual IEnumerator killme()
     {
         dead = true;
-        GameObject corpse = (GameObject) Instantiate(deadobject, transform.position, transform.rotation);
+        Instantiate(deadobject, transform.position, transform.rotation);
         // deathSounds needs at least one clip; the integer Random.Range excludes its upper bound.
         AudioSource.PlayClipAtPoint(deathSounds[UnityEngine.Random.Range(0, deathSounds.Length)], transform.position);
         Destroy(gameObject);
