@@ -113,7 +113,7 @@ public class EnemyAI : MonoBehaviour
 		RaycastHit hitInfo = default(RaycastHit);
 		// Counts as seen only when the first collider on the line belongs to the target's own
 		// transform; with no collider in between the result is true.
-		return (Physics.Linecast(base.transform.position, target.position, out hitInfo)) ? (hitInfo.transform == target) : ((!Physics.Linecast(base.transform.position, target.position)) ? true : false);
+		return Physics.Linecast(base.transform.position, target.position, out hitInfo) ? (hitInfo.transform == target) : !Physics.Linecast(base.transform.position, target.position);
 	}
 
 	public virtual IEnumerator AttackPlayer()
@@ -182,14 +182,14 @@ public class EnemyAI : MonoBehaviour
 
 	public virtual IEnumerator Fire()
 	{
-		if (!(Time.time <= (float)nextFire))
+		if (!(Time.time <= nextFire))
 		{
 			base.animation.Play(animationNameRELOAD);
 			base.animation[animationNameRELOAD].speed = 2f;
 			base.animation.wrapMode = WrapMode.Once;
 			nextFire = Time.time + 2f;
 			StartCoroutine(lightFLASH());
-			GameObject clone = (GameObject)Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
+			Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
 			yield return null;
 		}
 	}
@@ -248,7 +248,7 @@ public class EnemyAI : MonoBehaviour
 			// so it only turns; at 60 degrees off, speed 3 becomes 1.5.
 			float curSpeed = Vector3.Dot(forward, direction.normalized);
 			curSpeed = Mathf.Clamp01(curSpeed);
-			direction = forward * (float)speed * curSpeed;
+			direction = forward * speed * curSpeed;
 			((CharacterController)GetComponent(typeof(CharacterController))).SimpleMove(direction);
 			base.animation.Play("run");
 		}
@@ -257,31 +257,31 @@ public class EnemyAI : MonoBehaviour
 	public virtual AutoWayPoint PickNextWayPoint(AutoWayPoint currentWaypoint)
 	{
 		Vector3 forward = base.transform.TransformDirection(Vector3.forward);
-		AutoWayPoint temp = currentWaypoint;
+		AutoWayPoint bestWaypoint = currentWaypoint;
 		// This start is below any dot product (-1 at least), so the first connected waypoint other
 		// than the current one always replaces it. If there is none, the current waypoint is
 		// returned.
-		float tempAngle = -10f;
+		float bestDot = -10f;
 		IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(currentWaypoint.connected);
 		while (enumerator.MoveNext())
 		{
-			object o = enumerator.Current;
-			if (!(o is AutoWayPoint))
+			object current = enumerator.Current;
+			if (!(current is AutoWayPoint))
 			{
-				o = RuntimeServices.Coerce(o, typeof(AutoWayPoint));
+				current = RuntimeServices.Coerce(current, typeof(AutoWayPoint));
 			}
-			AutoWayPoint p = (AutoWayPoint)o;
-			Vector3 dir = Vector3.Normalize(p.transform.position - base.transform.position);
-			UnityRuntimeServices.Update(enumerator, p);
-			float a = Vector3.Dot(dir, forward);
-			if (!(a <= tempAngle) && !(p == currentWaypoint))
+			AutoWayPoint waypoint = (AutoWayPoint)current;
+			Vector3 dir = Vector3.Normalize(waypoint.transform.position - base.transform.position);
+			UnityRuntimeServices.Update(enumerator, waypoint);
+			float dot = Vector3.Dot(dir, forward);
+			if (!(dot <= bestDot) && !(waypoint == currentWaypoint))
 			{
-				tempAngle = a;
-				temp = p;
-				UnityRuntimeServices.Update(enumerator, p);
+				bestDot = dot;
+				bestWaypoint = waypoint;
+				UnityRuntimeServices.Update(enumerator, waypoint);
 			}
 		}
-		return temp;
+		return bestWaypoint;
 	}
 
 	public virtual void OnDrawGizmosSelected()
@@ -326,7 +326,7 @@ public class EnemyAI : MonoBehaviour
 	public virtual IEnumerator killme()
 	{
 		dead = true;
-		GameObject terror = (GameObject)Instantiate(deadobject, base.transform.position, base.transform.rotation);
+		Instantiate(deadobject, base.transform.position, base.transform.rotation);
 		// Random.Range with ints excludes the upper bound; deathSounds must hold at least one
 		// clip.
 		AudioSource.PlayClipAtPoint(deathSounds[UnityEngine.Random.Range(0, deathSounds.Length)], base.transform.position);
