@@ -115,9 +115,8 @@ public IEnumerator InstantiateBullet (){
 		animation.wrapMode = WrapMode.Once;
 		nextFire = Time.time + delayShootTime;
 		StartCoroutine(lightFLASH());
-		Transform transx = null;
-		transx = shoothand[Random.Range(0, shoothand.Length)]; //Select random Blaster position to fire.
-		GameObject bullet = (GameObject)Instantiate(fireBall, transx.position, transx.rotation); //Spawn bullet prefab at blaster transform position and rotation.
+		Transform hand = shoothand[Random.Range(0, shoothand.Length)]; //Select random Blaster position to fire.
+		Instantiate(fireBall, hand.position, hand.rotation); //Spawn bullet prefab at blaster transform position and rotation.
 		yield return null;
 	}
 }
@@ -179,37 +178,37 @@ public static void Play (AudioClip sound, float volume) {
 
 	
 	      Vector3 forward = transform.TransformDirection(Vector3.forward);
-	      float targetDir = Vector3.Dot(forward, direction.normalized);
+	      float speedFactor = Vector3.Dot(forward, direction.normalized);
 
 	      // Forward speed scales with how closely the enemy faces the target. Facing it straight
 	      // on gives the full speed of 3, facing 90 degrees or more away gives 0, so it only turns
 	      // until it faces the target.
-	      targetDir = Mathf.Clamp01(targetDir);
-	      direction = forward * speed * targetDir;
-         ((GetComponent(typeof(CharacterController)))  as CharacterController).SimpleMove(direction);
+	      speedFactor = Mathf.Clamp01(speedFactor);
+	      direction = forward * speed * speedFactor;
+         (GetComponent(typeof(CharacterController)) as CharacterController).SimpleMove(direction);
 		animation.Play("run");
 	}
 	
 	 public AutoWayPoint PickNextWayPoint (AutoWayPoint currentWaypoint) {
 	      Vector3 forward = transform.TransformDirection(Vector3.forward);
 	
-	      AutoWayPoint herding = currentWaypoint;
+	      AutoWayPoint bestWaypoint = currentWaypoint;
 	      // Starts below any dot product of unit vectors, which lie between -1 and 1, so the first
 	      // other connected waypoint always wins. With no other connection, the current waypoint
 	      // is returned.
-	      float best = -10.0f;
+	      float bestDot = -10.0f;
 	
-	      foreach (AutoWayPoint wp in currentWaypoint.connected) {
+	      foreach (AutoWayPoint waypoint in currentWaypoint.connected) {
 	
-	          Vector3 direction = (wp.transform.position - transform.position).normalized;
-			  float targetDir = Vector3.Dot(direction, forward);
-	          if (targetDir > best && wp != currentWaypoint) {
-	              best = targetDir;
-	              herding = wp;
+	          Vector3 direction = (waypoint.transform.position - transform.position).normalized;
+			  float dot = Vector3.Dot(direction, forward);
+	          if (dot > bestDot && waypoint != currentWaypoint) {
+	              bestDot = dot;
+	              bestWaypoint = waypoint;
 	          }
 	      }
 
-	      return herding;
+	      return bestWaypoint;
 	}
 	 public void OnDrawGizmosSelected (){
 	        Gizmos.color = Color.red;
@@ -244,7 +243,7 @@ public IEnumerator killme() {
 	     	animation[animationNameDEAD].speed = 4;
 // The death animation runs at four times speed, then debris replaces the enemy after two seconds.
 yield return new WaitForSeconds (2);
-	      GameObject debris = (GameObject)Instantiate(deadobject, transform.position, transform.rotation);
+	      Instantiate(deadobject, transform.position, transform.rotation);
 	      Destroy(gameObject);
 	      
 }
