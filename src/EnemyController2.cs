@@ -177,11 +177,9 @@ public class EnemyController2 : MonoBehaviour
 								nextFire = Time.time + delayShootTime;	
 								StartCoroutine( lightFLASH() );
 						
-								Transform theShootHand;
-								theShootHand = null;		
 								// The int overload of Random.Range excludes the upper bound, so
 								// any hand can be picked. shoothand must not be empty.
-								theShootHand = shoothand[Random.Range(0,shoothand.Length)];
+								Transform theShootHand = shoothand[Random.Range(0,shoothand.Length)];
 						
 								Instantiate( fireBall, theShootHand.transform.position, theShootHand.transform.rotation);
 
