@@ -139,7 +139,7 @@ public class EnemyAi : MonoBehaviour
 		animation.wrapMode = WrapMode.Once;
 		nextFire = Time.time+2; //to slow down the shooting
 		StartCoroutine(lightFLASH());
-		GameObject clone = (GameObject)Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
+		Instantiate(fireBall, shoothand.transform.position, shoothand.transform.rotation);
 		yield return null;
 		}
 	}
@@ -194,9 +194,9 @@ public class EnemyAi : MonoBehaviour
 	var forward = transform.TransformDirection(Vector3.forward);
 	// Speed scales with how squarely the enemy faces the goal, clamped to 0..1. At 60 degrees off
 	// it moves at half speed; at 90 degrees or more it only turns in place.
-	var speed2 = Vector3.Dot(forward, direction.normalized);
-	speed2 = Mathf.Clamp01(speed2);
-	direction = forward * speed * speed2;
+	var speedFactor = Vector3.Dot(forward, direction.normalized);
+	speedFactor = Mathf.Clamp01(speedFactor);
+	direction = forward * speed * speedFactor;
 	((CharacterController)GetComponent(typeof(CharacterController))).SimpleMove(direction);
 
 	animation.Play("run");
@@ -266,8 +266,7 @@ public virtual IEnumerator killme(){
 	dead = true;
 
 	//COPIES ON DEATH
-	GameObject deadBaddy;
-	deadBaddy = (GameObject)Instantiate(deadobject,transform.position,transform.rotation);
+	Instantiate(deadobject,transform.position,transform.rotation);
 	AudioSource.PlayClipAtPoint(deathSounds[Random.Range(0,deathSounds.Length)],transform.position);
 	
 	Destroy(gameObject);
