@@ -20,7 +20,7 @@ public class ZombieAI : MonoBehaviour
 
     public AudioClip[] zombieattackSounds;
 
-    private bool dead = default(bool);
+    private bool dead;
 
     public int baddyhealth = 75;
 
@@ -47,33 +47,33 @@ public class ZombieAI : MonoBehaviour
     [NonSerialized]
     public static float attackSpeed = 4.5f;
 
-    private bool isAttacking = default(bool);
+    private bool isAttacking;
 
-    private float lastPunchTime = default(float);
+    private float lastPunchTime;
 
-    private Transform target = default(Transform);
+    private Transform target;
 
-    private CharacterController characterController = default(CharacterController);
+    private CharacterController characterController;
 
-    public string animationNameSHOOT = default(string);
+    public string animationNameSHOOT;
 
-    public string animationNamePUNCH = default(string);
+    public string animationNamePUNCH;
 
-    public string animationNameRELOAD = default(string);
+    public string animationNameRELOAD;
 
-    public string animationNameWALK = default(string);
+    public string animationNameWALK;
 
-    public string animationNameIDLE = default(string);
+    public string animationNameIDLE;
 
-    public string animationNameRUN = default(string);
+    public string animationNameRUN;
 
-    public string animationNameHIT = default(string);
+    public string animationNameHIT;
 
-    public string animationNameDEAD = default(string);
+    public string animationNameDEAD;
 
-    public string animationNameSTART = default(string);
+    public string animationNameSTART;
 
-    public GameObject playerObject = default(GameObject);
+    public GameObject playerObject;
 
     public bool useHitEffect = true;
 
