@@ -90,7 +90,7 @@ public class ZombieAI : MonoBehaviour
 
     public IEnumerator startup()
     {
-        if (!(bool)target)
+        if (!target)
             target = GameObject.FindWithTag("Player").transform;
         while (!dead)
         {
@@ -102,7 +102,7 @@ public class ZombieAI : MonoBehaviour
     public IEnumerator Idle()
     {
         this.animation.Play(animationNameIDLE);
-        if ((bool)idleSound && this.audio.clip != idleSound)
+        if (idleSound && this.audio.clip != idleSound)
         {
             this.audio.Stop();
             this.audio.clip = idleSound;
@@ -132,7 +132,7 @@ public class ZombieAI : MonoBehaviour
         // plays about one time in 14.
         int randomZ = UnityEngine.Random.Range(1, 15);
         if (randomZ == 8)
-            PlayAudioClip((AudioClip)zombieattackSounds[UnityEngine.Random.Range(0, zombieattackSounds.Length)], Vector3.zero, 0.8f);
+            PlayAudioClip(zombieattackSounds[UnityEngine.Random.Range(0, zombieattackSounds.Length)], Vector3.zero, 0.8f);
         if (dead == true)
             yield break;
         float angle = 180f;
@@ -153,15 +153,15 @@ public class ZombieAI : MonoBehaviour
             yield return null;
         }
         float extraTimer = 0;
-        bool rotWithinAngle = false;
+        bool playerOffAngle = false;
         while (!(extraTimer >= extraRunTime) && !dead)
         {
             angle = RotateTowardsPosition(target.position, attackRotateSpeed);
             // extraTimer only starts counting once the player has been more than 40 degrees off to
             // the side.
             if (Mathf.Abs(angle) > 40)
-                rotWithinAngle = true;
-            if (rotWithinAngle)
+                playerOffAngle = true;
+            if (playerOffAngle)
                 extraTimer += Time.deltaTime;
             compVelocity = this.transform.TransformDirection(Vector3.forward * attackSpeed);
             characterController.SimpleMove(compVelocity);
@@ -217,9 +217,9 @@ public class ZombieAI : MonoBehaviour
         gamemanager.zombies -= 1;
         gamemanager.SCORE += 1;
         isAttacking = false;
-        GameObject DeadCloneObj = (GameObject)UnityEngine.Object.Instantiate(deadobject, this.transform.position, this.transform.rotation);
+        UnityEngine.Object.Instantiate(deadobject, this.transform.position, this.transform.rotation);
         // deathSounds must not be empty.
-        AudioSource.PlayClipAtPoint((AudioClip)deathSounds[UnityEngine.Random.Range(0, deathSounds.Length)], this.transform.position);
+        AudioSource.PlayClipAtPoint(deathSounds[UnityEngine.Random.Range(0, deathSounds.Length)], this.transform.position);
         this.animation.Play(animationNameDEAD);
         this.animation[animationNameDEAD].speed = 2;
         yield return new WaitForSeconds(2);
@@ -244,18 +244,18 @@ public class ZombieAI : MonoBehaviour
     {
         dst.position = src.position;
         dst.rotation = src.rotation;
-        Transform val = default(Transform);
+        Transform dstChild = null;
         // Children are matched by name. A dst child with no same-named src child keeps its pose.
         foreach (object item in dst)
         {
             object current = item;
             if (!(current is Transform))
                 current = RuntimeServices.Coerce(current, typeof(Transform));
-            val = (Transform)current;
-            Transform child = src.Find(val.name);
-            if ((bool)child)
+            dstChild = (Transform)current;
+            Transform child = src.Find(dstChild.name);
+            if (child)
             {
-                CopyTransformsRecurse(child, val);
+                CopyTransformsRecurse(child, dstChild);
             }
         }
     }
@@ -264,7 +264,7 @@ public class ZombieAI : MonoBehaviour
     {
         if (RuntimeServices.EqualityOperator(Arr[1], true))
         {
-            if (!(bool)(UnityEngine.Object)playerObject)
+            if (!playerObject)
                 playerObject = GameObject.FindWithTag("Player");
             if (useHitEffect)
                 playerObject.BroadcastMessage("HitEffect");
