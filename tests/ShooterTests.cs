@@ -53,14 +53,14 @@ public class ShooterTests
     public void Spot_needs_a_clear_line_within_chaseRange(string className)
     {
         Scene scene = new Scene(className, playerZ: 4);
-        scene.Run(0.02f);
+        scene.Run(Engine.FrameTime);
         Assert.True((bool)scene.Call("CanSeeTarget"));
         GameObject wall = new GameObject("Wall");
         wall.transform.position = new Vector3(0, 0, 2);
         wall.AddComponent<SphereCollider>();
         Assert.False((bool)scene.Call("CanSeeTarget"));
         UnityEngine.Object.Destroy(wall);
-        scene.Run(0.02f);
+        scene.Run(Engine.FrameTime);
         scene.player.transform.position = new Vector3(0, 0, (float)scene["chaseRange"] + 1);
         Assert.False((bool)scene.Call("CanSeeTarget"));
     }
