@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Boo.Lang;
 using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityScript.Lang;
@@ -110,7 +109,7 @@ public class EnemyAI : MonoBehaviour
 		{
 			return false;
 		}
-		RaycastHit hitInfo = default(RaycastHit);
+		RaycastHit hitInfo;
 		// Counts as seen only when the first collider on the line belongs to the target's own
 		// transform; with no collider in between the result is true.
 		return Physics.Linecast(base.transform.position, target.position, out hitInfo) ? (hitInfo.transform == target) : !Physics.Linecast(base.transform.position, target.position);

@@ -87,7 +87,7 @@ public class EnemyController : MonoBehaviour
     {
         if (Vector3.Distance(transform.position, target.position) <= chaseRange)
         {
-            RaycastHit raycastHit = default(RaycastHit);
+            RaycastHit raycastHit;
             // Seen only within chaseRange and only when the first collider on the line belongs to
             // the target's own transform.
             return !Physics.Linecast(transform.position, target.position, out raycastHit) ? !Physics.Linecast(transform.position, target.position) : raycastHit.transform == target;

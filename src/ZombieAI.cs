@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using Boo.Lang.Runtime;
 using UnityEngine;
 
@@ -137,7 +136,7 @@ public class ZombieAI : MonoBehaviour
             yield break;
         float angle = 180f;
         float attackTimeout = 0;
-        Vector3 compVelocity = default(Vector3);
+        Vector3 compVelocity;
         // Loops while the zombie is alive and faces more than 5 degrees away or turn time remains.
         while ((angle > 5 || !(attackTimeout >= attackTurnTime)) && !dead)
         {
